@@ -144,7 +144,7 @@ namespace RaltaTia
         {
             if (_banterActive) return;
             _banterActive = true;
-            _banterLine = _banter.Next();
+            _banterLine = _banter.Next(); if (_tip != null) _tip.Text = _banterLine;
             _banterTimer.Start();
         }
         void ShowDownloadBanter(string status, int progress)
