@@ -199,7 +199,7 @@ namespace RaltaTia
             Uri uri;
             if (!Uri.TryCreate(raw, UriKind.Absolute, out uri)) throw new InvalidDataException("URL inválida no launcher.");
             if (uri.Scheme.Equals(Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase)) return;
-            bool local = uri.Host.Equals("127.0.0.1", StringComparison.OrdinalIgnoreCase) || uri.Host.Equals("localhost", StringComparison.OrdinalIgnoreCase) || uri.Host.Equals("::1", StringComparison.OrdinalIgnoreCase);
+            bool local = uri.Host.Equals("127.0.0.1", StringComparison.OrdinalIgnoreCase) || uri.Host.Equals("localhost", StringComparison.OrdinalIgnoreCase) || uri.Host.Equals("[::1]", StringComparison.OrdinalIgnoreCase);
             // Plain HTTP is allowed only for loopback hosts, and only when the config flag is set.
             // During LoadConfiguration _config is already assigned, so the flag applies to the
             // config URLs too.
