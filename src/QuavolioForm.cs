@@ -996,7 +996,9 @@ namespace RaltaTia
             if (String.IsNullOrWhiteSpace(url)) return; Uri u;
             // Only absolute http and https links are passed to the shell.
             if (!Uri.TryCreate(url, UriKind.Absolute, out u) || (u.Scheme != Uri.UriSchemeHttp && u.Scheme != Uri.UriSchemeHttps)) return;
-            try { Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true }); } catch { }
+            // Where the runtime cannot shell-execute a URL (Mono never reaches xdg-open), explorer.exe
+            // is handed the link, as Windows' own explorer.exe opens it in the default browser.
+            try { Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true }); } catch { try { Process.Start("explorer.exe", "\"" + url + "\""); } catch { } }
         }
 
         Image BundledImage(string name)
