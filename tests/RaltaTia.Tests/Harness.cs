@@ -101,8 +101,7 @@ namespace RaltaTia.Tests
                 catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
                 var task = result as Task;
                 if (task == null) return result;
-                while (!task.IsCompleted) { Application.DoEvents(); Thread.Sleep(5); }
-                Application.DoEvents();
+                Pump(() => task.IsCompleted);
                 if (task.IsFaulted) ExceptionDispatchInfo.Capture(task.Exception.InnerException).Throw();
                 return task.GetType().GetProperty("Result").GetValue(task);
             }
@@ -125,9 +124,27 @@ namespace RaltaTia.Tests
             return null;
         }
 
-        protected static void Click(Control control)
+        protected static void Pump(Func<bool> done)
         {
-            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+            while (!done()) { Application.DoEvents(); Thread.Sleep(5); }
+            Application.DoEvents();
+        }
+
+        protected static void Click(Control control) { Call(control, "OnClick", EventArgs.Empty); }
+
+        /// <summary>
+        /// Waits for a message box, from any thread, and closes it; returns its caption.
+        /// </summary>
+        protected static string CloseMessageBox()
+        {
+            for (int i = 0; i < 400; i++, Thread.Sleep(25))
+            {
+                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text.StartsWith("RaltaTia"));
+                if (box == null || !box.IsHandleCreated) continue;
+                box.BeginInvoke(new Action(box.Close));
+                return box.Text;
+            }
+            return null;
         }
 
         protected static void Tick(System.Windows.Forms.Timer timer)

@@ -49,19 +49,6 @@ namespace RaltaTia.Tests
             Assert.True(main.Join(5000));
         }
 
-        static string CloseMessageBox()
-        {
-            for (int i = 0; i < 400; i++, Thread.Sleep(25))
-            {
-                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text.StartsWith("RaltaTia"));
-                if (box == null || !box.IsHandleCreated) continue;
-                string caption = box.Text;
-                box.BeginInvoke(new Action(box.Close));
-                return caption;
-            }
-            return null;
-        }
-
         [Fact]
         public void ConfigurationComesFromTheFileOrTheDefaults()
         {

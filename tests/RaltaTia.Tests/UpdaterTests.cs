@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -27,7 +29,7 @@ namespace RaltaTia.Tests
                     server.Files["manifest.sig"] = Bytes(Convert.ToBase64String(rsa.SignData(manifest, "SHA256")) + "\r\n");
                 Call(form, "CheckAndUpdateAsync", false);
                 Assert.Equal(1, server.Count("manifest.sig"));
-                Assert.Equal("Launcher bloqueado", Find(form, "Launcher bloqueado").Text);
+                Assert.NotNull(Find(form, "Launcher bloqueado"));
                 Assert.NotNull(Find(form, "A assinatura do manifesto não é válida. Atualização bloqueada. Use VERIFICAR / REPARAR para tentar novamente."));
                 Assert.NotNull(Find(form, "●  ATUALIZAÇÃO NÃO VALIDADA"));
                 Assert.Throws<CryptographicException>(() => Call(form, "FetchManifestAsync"));
@@ -169,6 +171,36 @@ namespace RaltaTia.Tests
                 var manifest = Release(server, "1.0", new[] { Entry("data/a.dat", Alpha) });
                 Assert.Empty((List<ManifestFile>)Call(form, "FindChangedFiles", manifest, false));
                 Assert.Single((List<ManifestFile>)Call(form, "FindChangedFiles", manifest, true));
+            }
+        }
+
+        [Fact]
+        public void ARepairThatFailsAlsoShowsAMessageBox()
+        {
+            using (var server = new FileServer())
+            using (var form = NewForm(server))
+            {
+                string caption = null;
+                var closer = Task.Run(() => caption = CloseMessageBox());
+                Click(Find(form, "VERIFICAR / REPARAR"));
+                Pump(() => closer.IsCompleted && !Field<bool>(form, "_busy"));
+                Assert.Equal("RaltaTia", caption);
+                Assert.Equal(1, server.Count("manifest.json"));
+            }
+        }
+
+        [Fact]
+        public void TheGameIsSeenRunningByItsProcessName()
+        {
+            using (var form = NewForm())
+            {
+                Assert.False((bool)Call(form, "GameIsRunning"));
+                File.Copy("/bin/sleep", Local(GameExe));
+                using (var game = Process.Start(Local(GameExe), "10"))
+                {
+                    Assert.True((bool)Call(form, "GameIsRunning"));
+                    game.Kill();
+                }
             }
         }
 
