@@ -824,10 +824,10 @@ namespace RaltaTia
                         File.Copy(target, backupPath, true);
                     }
 
-                    File.Copy(source, target, true);
-                    // Recorded only after the copy returns. A file whose copy threw is not part of
-                    // the rollback list.
+                    // Recorded before the copy, so a target that a failed copy left half-written
+                    // is restored or removed on rollback.
                     applied.Add(Tuple.Create(target, backupPath, existed));
+                    File.Copy(source, target, true);
                     // Install progress spans 84 to 97. For example, 50 of 100 steps gives 84 + 50
                     // × 13 / 100 = 90.
                     int percent = 84 + (int)(done * 13.0 / total);
