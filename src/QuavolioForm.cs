@@ -232,8 +232,8 @@ namespace RaltaTia
             // include it.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             SetUi("Conectando...", "Buscando manifesto assinado do Quavolio.", 2);
-            byte[] manifestBytes = await DownloadBytesAsync(_config.manifestUrl), signature;
-            signature = await DownloadBytesAsync(_config.signatureUrl);
+            byte[] manifestBytes = await DownloadBytesAsync(_config.manifestUrl);
+            byte[] signature = await DownloadBytesAsync(_config.signatureUrl);
             byte[] sig;
             // The signature file holds Base64 text. Surrounding whitespace and newlines are
             // trimmed, and any decode failure is reported as a format error rather than a failed
@@ -516,10 +516,9 @@ namespace RaltaTia
             string marker = Path.Combine(_root, ".quavolio-update"), zip = Path.Combine(marker, "bulk.zip");
             // A bootstrap.zip still in the update folder with the right size and hash is reused in
             // place of downloading bulk.zip. The finally block then leaves it in place.
-            bool reusingBootstrap = File.Exists(Path.Combine(marker, "bootstrap.zip"))
+            bool reuseBootstrap = File.Exists(Path.Combine(marker, "bootstrap.zip"))
                 && new FileInfo(Path.Combine(marker, "bootstrap.zip")).Length == manifest.bootstrap.size
                 && HashMatches(Path.Combine(marker, "bootstrap.zip"), manifest.bootstrap.sha256);
-            bool reuseBootstrap = reusingBootstrap;
             if (reuseBootstrap) zip = Path.Combine(marker, "bootstrap.zip");
             try
             {
