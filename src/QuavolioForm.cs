@@ -346,10 +346,10 @@ namespace RaltaTia
             var parts = normalized.Split(Path.DirectorySeparatorChar);
             if (parts.Any(p => p == ".." || p == ".")) throw new InvalidDataException("Traversal de caminho bloqueado: " + relative);
             string full = Path.GetFullPath(Path.Combine(_root, normalized));
-            string base2 = _root + Path.DirectorySeparatorChar;
+            string rootPrefix = _root + Path.DirectorySeparatorChar;
             // The prefix includes the trailing separator, so a sibling folder whose name starts
             // with the root's name is not treated as inside the install.
-            if (!full.StartsWith(base2, StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("Arquivo fora da instalação bloqueado: " + relative);
+            if (!full.StartsWith(rootPrefix, StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("Arquivo fora da instalação bloqueado: " + relative);
             // Protected paths throw here. Every caller that resolves a manifest path through this
             // method therefore refuses player data, launcher files and the update folder.
             if (IsProtectedRelativePath(relative)) throw new InvalidDataException("Manifesto tentou alterar arquivo protegido: " + relative);
@@ -425,11 +425,11 @@ namespace RaltaTia
         {
             if (manifest.bootstrap == null || string.IsNullOrWhiteSpace(manifest.bootstrap.url)) throw new InvalidDataException("Pacote inicial não está configurado.");
             ValidateRemoteUrl(manifest.bootstrap.url);
-            string marker = Path.Combine(_root, ".quavolio-update"), staging = Path.Combine(marker, "staging");
-            string zip = Path.Combine(marker, "bootstrap.zip");
+            string updateDir = Path.Combine(_root, ".quavolio-update"), staging = Path.Combine(updateDir, "staging");
+            string zip = Path.Combine(updateDir, "bootstrap.zip");
             // Limpa somente a preparação temporária; launcher.config.json, userdata, conf e caches pertencem ao jogador.
             if (Directory.Exists(staging)) Directory.Delete(staging, true);
-            Directory.CreateDirectory(staging); Directory.CreateDirectory(marker);
+            Directory.CreateDirectory(staging); Directory.CreateDirectory(updateDir);
             if (File.Exists(zip)) File.Delete(zip);
             try
             {
@@ -513,13 +513,13 @@ namespace RaltaTia
             if (changed.Count < 650 || total < Math.Min(64L * 1024L * 1024L, manifest.bootstrap.size / 4))
                 return;
 
-            string marker = Path.Combine(_root, ".quavolio-update"), zip = Path.Combine(marker, "bulk.zip");
+            string updateDir = Path.Combine(_root, ".quavolio-update"), zip = Path.Combine(updateDir, "bulk.zip");
             // A bootstrap.zip still in the update folder with the right size and hash is reused in
             // place of downloading bulk.zip. The finally block then leaves it in place.
-            bool reuseBootstrap = File.Exists(Path.Combine(marker, "bootstrap.zip"))
-                && new FileInfo(Path.Combine(marker, "bootstrap.zip")).Length == manifest.bootstrap.size
-                && HashMatches(Path.Combine(marker, "bootstrap.zip"), manifest.bootstrap.sha256);
-            if (reuseBootstrap) zip = Path.Combine(marker, "bootstrap.zip");
+            bool reuseBootstrap = File.Exists(Path.Combine(updateDir, "bootstrap.zip"))
+                && new FileInfo(Path.Combine(updateDir, "bootstrap.zip")).Length == manifest.bootstrap.size
+                && HashMatches(Path.Combine(updateDir, "bootstrap.zip"), manifest.bootstrap.sha256);
+            if (reuseBootstrap) zip = Path.Combine(updateDir, "bootstrap.zip");
             try
             {
                 ValidateRemoteUrl(manifest.bootstrap.url);
@@ -792,9 +792,9 @@ namespace RaltaTia
         /// </summary>
         void ApplyUpdates(UpdateManifest manifest, List<ManifestFile> changed)
         {
-            string marker = Path.Combine(_root, ".quavolio-update");
-            string staging = Path.Combine(marker, "staging");
-            string backup = Path.Combine(marker, "backup-latest");
+            string updateDir = Path.Combine(_root, ".quavolio-update");
+            string staging = Path.Combine(updateDir, "staging");
+            string backup = Path.Combine(updateDir, "backup-latest");
             // backup-latest holds only the most recent apply. HasRollbackSnapshot reads it
             // afterwards.
             if (Directory.Exists(backup)) Directory.Delete(backup, true);
